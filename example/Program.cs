@@ -35,7 +35,7 @@ string line;
 while ((line = System.Console.ReadLine()) != null)
 {
     string[] words = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-    string command = string.Join(" ", words.Take(2));
+    string command = string.Join(" ", words);
     int frames = 1;
     if (words.Length == 2 && words[0] == "press" && System.Enum.TryParse(words[1], out KeyCode key))
         EngineLoop.PressKey(key);
@@ -43,11 +43,11 @@ while ((line = System.Console.ReadLine()) != null)
         Chat.instance.Focused = command == "chat on";
     else if (command == "input on" || command == "input off")
         TextInput.Visible = command == "input on";
-    else if (words.Length == 2 && words[0] == "drag" && Number(words[1], out float value) && Find<Slider>() != null)
-        Find<Slider>().value = value;
-    else if (line.Trim() == "click close" && Find<Button>() != null)
-        Find<Button>().onClick.Invoke();
-    else if (line.Trim() == "cursor lock")
+    else if (words.Length == 2 && words[0] == "drag" && Number(words[1], out float value) && Find<Slider>() is Slider slider)
+        slider.value = value;
+    else if (command == "click close" && Find<Button>() is Button button)
+        button.onClick.Invoke();
+    else if (command == "cursor lock")
         (Cursor.visible, Cursor.lockState) = (false, CursorLockMode.Locked);
     else if (words.Length == 3 && words[0] == "resize" && Number(words[2], out float size)
         && texts.FirstOrDefault(t => t.gameObject.name == words[1]) is Component text)
@@ -57,7 +57,7 @@ while ((line = System.Console.ReadLine()) != null)
     }
     else if (words.Length == 2 && words[0] == "wait" && Number(words[1], out float seconds) && seconds >= 0)
         frames = System.Math.Max(1, (int)System.Math.Round(seconds / 0.1));
-    else if (line.Trim() == "unload")
+    else if (command == "unload")
         Object.Destroy(manager);
     else
     {
