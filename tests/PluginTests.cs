@@ -59,9 +59,11 @@ namespace JalteTra.Tests
 
         private static bool Open => Find<SliderPopup>().IsOpen;
 
-        private static string Title =>
+        private static Text TitleText =>
             UnityEngine.Object.FindObjectsByType<Text>(FindObjectsInactive.Include, FindObjectsSortMode.None)
-                .First(t => t.gameObject.name == "Title").text;
+                .First(t => t.gameObject.name == "Title");
+
+        private static string Title => TitleText.text;
 
         private T OnHud<T>(float size, bool active = true) where T : Component
         {
@@ -239,8 +241,7 @@ namespace JalteTra.Tests
             Frame(0.5f);
             Assert.Equal(36f, banner.fontSize);
             Assert.Equal(10f, sign.fontSize);
-            Assert.Equal(28, UnityEngine.Object.FindObjectsByType<Text>(FindObjectsInactive.Include, FindObjectsSortMode.None)
-                .First(t => t.gameObject.name == "Title").fontSize);
+            Assert.Equal(28, TitleText.fontSize);
         }
 
         [Fact]
