@@ -37,7 +37,7 @@ namespace JalteTra
                 1.25f,
                 new ConfigDescription(
                     "Multiplier applied to the font size of every text element. 1.0 is vanilla. Set with the slider.",
-                    new AcceptableValueRange<float>(0.75f, 3f)));
+                    new AcceptableValueRange<float>(SliderPopup.MinScale, SliderPopup.MaxScale)));
 
             ScaleWorldText = config.Bind(
                 "Scale",
