@@ -174,8 +174,7 @@ namespace JalteTra
 
             // Panel
             GameObject panel = Make("Panel", _root.transform, new Vector2(560f, 220f), Vector2.zero);
-            Image panelImage = panel.AddComponent<Image>();
-            panelImage.color = new Color(0.08f, 0.07f, 0.06f, 0.94f);
+            panel.AddComponent<Image>().color = new Color(0.08f, 0.07f, 0.06f, 0.94f);
 
             _title = MakeText(panel.transform, "Title", font, 28, new Vector2(500f, 44f), new Vector2(-10f, 72f));
             ShowTitle(ModConfig.FontScale.Value);
@@ -193,8 +192,7 @@ namespace JalteTra
             // travel 20 px less than the background width.
             GameObject fillArea = Stretch("Fill Area", sliderRoot.transform, new Vector2(10f, 0f));
             GameObject fill = Stretch("Fill", fillArea.transform, Vector2.zero);
-            Image fillImage = fill.AddComponent<Image>();
-            fillImage.color = new Color(0.9f, 0.6f, 0.2f, 1f);
+            fill.AddComponent<Image>().color = new Color(0.9f, 0.6f, 0.2f, 1f);
 
             GameObject slideArea = Stretch("Handle Slide Area", sliderRoot.transform, new Vector2(10f, 0f));
             GameObject handle = Make("Handle", slideArea.transform, new Vector2(16f, 38f), Vector2.zero);
